@@ -52,7 +52,6 @@ namespace UnityEngine
     {
         readonly Vector3 right = right, up = up, forward = forward;
 
-
         public static Quaternion identity => new Quaternion(new Vector3(1, 0, 0), new Vector3(0, 1, 0), new Vector3(0, 0, 1));
 
         public static Quaternion LookRotation(Vector3 forward)
