@@ -66,5 +66,5 @@ public static class World
 
     // How far the plug-in's check cast, from offset along the axis back toward the object, goes before it meets the terrain.
     public static float Clearance(GameObject gameObject, Vector3 axis, float offset)
-        => Physics.BoxCast(gameObject.transform.position + axis * offset, gameObject.GetComponent<MeshFilter>().sharedMesh.bounds.extents, -axis, out RaycastHit hit, Quaternion.LookRotation(axis), 20, TerrainMask) ? hit.distance : 20;
+        => Physics.BoxCast(gameObject.transform.position + axis * offset, gameObject.GetComponent<MeshFilter>().sharedMesh.bounds.extents, -axis, out RaycastHit hit, gameObject.transform.rotation, 20, TerrainMask) ? hit.distance : 20;
 }

@@ -88,7 +88,7 @@ namespace BugFixes
                         // toward it, up to 20 units.
                         Vector3 position = hutTransform.position + (hutTransform.up * 7);
                         Vector3 halfExtents = gameObject.GetComponent<MeshFilter>().sharedMesh.bounds.extents;
-                        Quaternion orientation = Quaternion.LookRotation(hutTransform.up);
+                        Quaternion orientation = hutTransform.rotation;
                         RaycastHit hut;
                         if (Physics.BoxCast(position, halfExtents, -hutTransform.up, out hut, orientation, 20, instance.whatIsGround))
                         {

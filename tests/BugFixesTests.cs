@@ -45,6 +45,8 @@ public class BugFixesTests
         Assert.Equal(10, huts.Count);
         Assert.True(World.CampRadius(camp) > 80);
         Assert.All(huts, hut => Assert.True(World.Clearance(hut, hut.transform.up, 7) >= 2));
+        // A hut beside the rise is kept: a box off the hut's own axes would reach the rise.
+        Assert.Contains(huts, hut => System.Math.Abs(hut.transform.position.z) is > 7 and < 10);
     }
 
     [Fact]
