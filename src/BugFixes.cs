@@ -89,12 +89,12 @@ namespace BugFixes
                         Vector3 position = hutTransform.position + (hutTransform.up * 7);
                         Vector3 halfExtents = gameObject.GetComponent<MeshFilter>().sharedMesh.bounds.extents;
                         Quaternion orientation = hutTransform.rotation;
-                        RaycastHit hut;
-                        if (Physics.BoxCast(position, halfExtents, -hutTransform.up, out hut, orientation, 20, instance.whatIsGround))
+                        RaycastHit hit;
+                        if (Physics.BoxCast(position, halfExtents, -hutTransform.up, out hit, orientation, 20, instance.whatIsGround))
                         {
                             // A ground hit less than 2 units into the cast means terrain covers
                             // the top of the hut, so it is treated as buried.
-                            if (hut.distance < 2)
+                            if (hit.distance < 2)
                             {
                                 Object.Destroy(gameObject);
                                 // The hut is destroyed and the radius grows by 1; returning true
@@ -163,10 +163,10 @@ namespace BugFixes
                         Vector3 position = houseTransform.position + (houseTransform.forward * 8.7f);
                         Quaternion orientation = Quaternion.LookRotation(houseTransform.forward);
                         Vector3 halfExtents = gameObject.GetComponent<MeshFilter>().sharedMesh.bounds.extents;
-                        RaycastHit house;
-                        if (Physics.BoxCast(position, halfExtents, -houseTransform.forward, out house, orientation, 20, instance.whatIsGround))
+                        RaycastHit hit;
+                        if (Physics.BoxCast(position, halfExtents, -houseTransform.forward, out hit, orientation, 20, instance.whatIsGround))
                         {
-                            if (house.distance < 2)
+                            if (hit.distance < 2)
                             {
                                 Object.Destroy(gameObject);
                                 AccessTools.Field(typeof(GenerateCamp), "campRadius").SetValue(instance, (float)AccessTools.Field(typeof(GenerateCamp), "campRadius").GetValue(instance) + 1);
@@ -213,11 +213,11 @@ namespace BugFixes
                         Vector3 position = gameObject.transform.position + (houseTransform.forward * 8.7f);
                         Vector3 halfExtents = gameObject.GetComponent<MeshFilter>().sharedMesh.bounds.extents;
                         Quaternion orientation = Quaternion.LookRotation(houseTransform.forward);
-                        RaycastHit house;
+                        RaycastHit hit;
                         // This check uses the spawner's whatIsTerrain mask, not whatIsGround.
-                        if (Physics.BoxCast(position, halfExtents, -houseTransform.forward, out house, orientation, 20, instance.whatIsTerrain))
+                        if (Physics.BoxCast(position, halfExtents, -houseTransform.forward, out hit, orientation, 20, instance.whatIsTerrain))
                         {
-                            if (house.distance < 2)
+                            if (hit.distance < 2)
                             {
                                 Object.Destroy(gameObject);
                                 result = true;
